@@ -65,9 +65,10 @@ namespace Splash.IO.PORTS
         public UsbHub PlugHub(int port, USB_DEVICE_DESCRIPTOR device, int numberOfPorts)
         {
             Plug(port, device);
-            hubs[port - 1] = new UsbHub(Path + "#" + port, numberOfPorts);
-            USB.Hubs[hubs[port - 1].Path] = hubs[port - 1];
-            return hubs[port - 1];
+            var hub = new UsbHub(Path + "#" + port, numberOfPorts);
+            hubs[port - 1] = hub;
+            USB.Hubs[hub.Path] = hub;
+            return hub;
         }
 
         internal UsbNodeConnectionInformation Connection(int port)
@@ -91,15 +92,13 @@ namespace Splash.IO.PORTS
     public static class USB
     {
         private static readonly List<HostControllerInfo> Controllers = new List<HostControllerInfo>();
-        private static readonly Dictionary<string, UsbHub> RootHubs = new Dictionary<string, UsbHub>();
         internal static readonly Dictionary<string, UsbHub> Hubs = new Dictionary<string, UsbHub>();
 
         /// <summary>Plugs a host controller in and returns its root hub.</summary>
         public static UsbHub AddHostController(string pnpDeviceID, int rootHubPorts)
         {
-            var rootHub = new UsbHub(@"\\.\ROOT_HUB#" + pnpDeviceID, rootHubPorts);
+            var rootHub = new UsbHub(RootHubPath(pnpDeviceID), rootHubPorts);
             Controllers.Add(new HostControllerInfo { PNPDeviceID = pnpDeviceID });
-            RootHubs[pnpDeviceID] = rootHub;
             Hubs[rootHub.Path] = rootHub;
             return rootHub;
         }
@@ -108,7 +107,6 @@ namespace Splash.IO.PORTS
         public static void Clear()
         {
             Controllers.Clear();
-            RootHubs.Clear();
             Hubs.Clear();
         }
 
@@ -119,14 +117,14 @@ namespace Splash.IO.PORTS
 
         public static string GetUsbRootHubPath(string pnpDeviceID)
         {
-            UsbHub rootHub;
-            return RootHubs.TryGetValue(pnpDeviceID, out rootHub) ? rootHub.Path : null;
+            string path = RootHubPath(pnpDeviceID);
+            return FindHub(path) != null ? path : null;
         }
 
         public static UsbNodeInformation[] GetUsbNodeInformation(string hubPath)
         {
-            UsbHub hub;
-            if (hubPath == null || !Hubs.TryGetValue(hubPath, out hub))
+            UsbHub hub = FindHub(hubPath);
+            if (hub == null)
             {
                 return null;
             }
@@ -135,8 +133,8 @@ namespace Splash.IO.PORTS
 
         public static UsbNodeConnectionInformation[] GetUsbNodeConnectionInformation(string hubPath, int numberOfPorts)
         {
-            UsbHub hub;
-            if (hubPath == null || !Hubs.TryGetValue(hubPath, out hub))
+            UsbHub hub = FindHub(hubPath);
+            if (hub == null)
             {
                 return null;
             }
@@ -151,12 +149,20 @@ namespace Splash.IO.PORTS
         /// <summary>The path of the hub plugged into a port of the hub at devicePath.</summary>
         public static string GetExternalHubPath(string devicePath, int connectionIndex)
         {
+            UsbHub hub = FindHub(devicePath);
+            UsbHub externalHub = hub == null ? null : hub.ExternalHub(connectionIndex);
+            return externalHub == null ? null : externalHub.Path;
+        }
+
+        private static string RootHubPath(string pnpDeviceID)
+        {
+            return @"\\.\ROOT_HUB#" + pnpDeviceID;
+        }
+
+        private static UsbHub FindHub(string hubPath)
+        {
             UsbHub hub;
-            if (devicePath == null || !Hubs.TryGetValue(devicePath, out hub) || hub.ExternalHub(connectionIndex) == null)
-            {
-                return null;
-            }
-            return hub.ExternalHub(connectionIndex).Path;
+            return hubPath != null && Hubs.TryGetValue(hubPath, out hub) ? hub : null;
         }
     }
 }
