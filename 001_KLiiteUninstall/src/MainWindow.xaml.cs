@@ -357,10 +357,9 @@ SetACL_x{3}.exe -on ""HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\DirectSh
                         // granted the access.
                         RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\DirectShow\\Preferred", RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.SetValue);
                         RegistryKey rk64 = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Microsoft\\DirectShow\\Preferred", RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.SetValue);
-                        // DeleteValue throws if the value is absent. That exception goes to the
-                        // catch block, so the ACL restore and folder deletion are skipped on that
-                        // path.
-                        rk.DeleteValue("{31435648-0000-0010-8000-00AA00389B71}");
+                        // A value that is already absent is skipped, so the ACL restore and
+                        // folder deletion still run.
+                        rk.DeleteValue("{31435648-0000-0010-8000-00AA00389B71}", false);
                         // Each SetValue maps a media subtype GUID to a decoder CLSID. The same set
                         // is written to the native and the Wow6432Node key so that 32-bit and
                         // 64-bit players see identical preferences.
@@ -381,26 +380,27 @@ SetACL_x{3}.exe -on ""HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\DirectSh
 
 
                         // This mirrors the native-key edits exactly. Keep the two lists identical
-                        // when adding or removing entries.
-                        rk64.DeleteValue("{31435648-0000-0010-8000-00AA00389B71}");
-                        rk64.SetValue("{34363248-0000-0010-8000-00AA00389B71}", "{212690FB-83E5-4526-8FD7-74478B7939CD}");
-                        rk64.SetValue("{7634706D-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
-                        rk64.SetValue("{7334706D-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
-                        rk64.SetValue("{5634504D-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
-                        rk64.SetValue("{5334504D-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
-                        rk64.SetValue("{58564944-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
-                        rk64.SetValue("{31435641-0000-0010-8000-00AA00389B71}", "{212690FB-83E5-4526-8FD7-74478B7939CD}");
-                        rk64.SetValue("{000000FF-0000-0010-8000-00aa00389b71}", "{E1F1A0B8-BEEE-490D-BA7C-066C40B5E2B9}");
-                        rk64.SetValue("{44495658-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
-                        rk64.SetValue("{64697678-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
-                        rk64.SetValue("{78766964-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
-                        rk64.SetValue("{34363268-0000-0010-8000-00AA00389B71}", "{212690FB-83E5-4526-8FD7-74478B7939CD}");
-                        rk64.SetValue("{31435657-0000-0010-8000-00AA00389B71}", "{82d353df-90bd-4382-8bc2-3f6192b76e34}");
+                        // when adding or removing entries. 32-bit Windows has no Wow6432Node key,
+                        // so rk64 is null there and these edits are skipped.
+                        rk64?.DeleteValue("{31435648-0000-0010-8000-00AA00389B71}", false);
+                        rk64?.SetValue("{34363248-0000-0010-8000-00AA00389B71}", "{212690FB-83E5-4526-8FD7-74478B7939CD}");
+                        rk64?.SetValue("{7634706D-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
+                        rk64?.SetValue("{7334706D-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
+                        rk64?.SetValue("{5634504D-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
+                        rk64?.SetValue("{5334504D-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
+                        rk64?.SetValue("{58564944-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
+                        rk64?.SetValue("{31435641-0000-0010-8000-00AA00389B71}", "{212690FB-83E5-4526-8FD7-74478B7939CD}");
+                        rk64?.SetValue("{000000FF-0000-0010-8000-00aa00389b71}", "{E1F1A0B8-BEEE-490D-BA7C-066C40B5E2B9}");
+                        rk64?.SetValue("{44495658-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
+                        rk64?.SetValue("{64697678-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
+                        rk64?.SetValue("{78766964-0000-0010-8000-00AA00389B71}", "{2A11BAE2-FE6E-4249-864B-9E9ED6E8DBC2}");
+                        rk64?.SetValue("{34363268-0000-0010-8000-00AA00389B71}", "{212690FB-83E5-4526-8FD7-74478B7939CD}");
+                        rk64?.SetValue("{31435657-0000-0010-8000-00AA00389B71}", "{82d353df-90bd-4382-8bc2-3f6192b76e34}");
 
                         // The keys are closed before RecoverACE.bat runs, so no open handle holds
                         // write access while the permissions are tightened.
                         rk.Close();
-                        rk64.Close();
+                        rk64?.Close();
 
 
                         // The placeholders are numbered out of order, but all four carry the same
@@ -606,6 +606,9 @@ SetACL_x{3}.exe -on ""HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\DirectShow\Preferred
             {
                 pc.StartInfo.FileName = exe;
                 pc.StartInfo.Arguments = arg;
+                // A batch file runs in its own folder, where ChangeACE.bat and RecoverACE.bat find
+                // the SetACL tools.
+                pc.StartInfo.WorkingDirectory = Path.GetDirectoryName(exe);
                 // Redirection requires UseShellExecute = false. Without the shell, a .bat file
                 // still runs because Process starts it through cmd.
                 pc.StartInfo.UseShellExecute = false;
