@@ -332,6 +332,8 @@ namespace Get64Browser
                                     Directory.CreateDirectory(filePath);
                                     continue;
                                 }
+                                // A zip may list files in subfolders without separate folder entries.
+                                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                             }
 
                             using (FileStream streamWriter = new FileStream(filePath, FileMode.Create))
