@@ -26,7 +26,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -39,9 +39,14 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        // The in-memory list holds no WMI enumerator to release.
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private static readonly Regex SelectAll = new Regex(@"^\s*select\s+\*\s+from\s+(\w+)\s*$", RegexOptions.IgnoreCase);
         private static readonly Regex AssociatorsOf = new Regex(@"^\s*associators\s+of\s+\{(\w+)\.(\w+)='(.*)'\}\s+where\s+assocclass\s*=\s*(\w+)\s*$", RegexOptions.IgnoreCase);
@@ -68,6 +73,10 @@ namespace System.Management
                 return new ManagementObjectCollection(source == null ? Enumerable.Empty<ManagementObject>() : WmiStore.Associators(source, match.Groups[4].Value));
             }
             throw new ArgumentException("Invalid query: " + query);
+        }
+
+        public void Dispose()
+        {
         }
     }
 

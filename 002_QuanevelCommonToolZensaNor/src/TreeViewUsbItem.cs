@@ -71,14 +71,14 @@ namespace Quanevel.Common.Tool.ZensaNor
                     USBDeviceInfosX usbDeviceInfosX = new USBDeviceInfosX();
 
                     //如果是厂商编号为4251的设备
-                    if (port.DeviceDescriptor.idVendor == 4251 && port.DeviceDescriptor.Product.Length > 5)
+                    if (port.DeviceDescriptor.idVendor == 4251 && port.DeviceDescriptor.Product?.Length > 5)
                     {
                         var usbFirwareVerStr = port.DeviceDescriptor.Product.Substring(2, 3);
                         int usbFirwareVer = 0;
                         Int32.TryParse(usbFirwareVerStr, out usbFirwareVer);
                     }
 
-                    if (port.DeviceDescriptor.idVendor == 10465 && port.DeviceDescriptor.Product.Contains("_"))
+                    if (port.DeviceDescriptor.idVendor == 10465 && port.DeviceDescriptor.Product?.Contains("_") == true)
                     {
                         var pathStrs = port.DeviceDescriptor.Product.Split(new char[]{ '_' });
                         if(pathStrs.Length==3)

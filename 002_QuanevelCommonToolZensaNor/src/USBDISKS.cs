@@ -46,18 +46,18 @@ namespace Quanevel.Common.Tool.ZensaNor
             NewUSBDiskInfos.Clear();
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_DiskDrive");
-                ManagementObjectCollection disks = searcher.Get();
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_DiskDrive"))
+                using (ManagementObjectCollection disks = searcher.Get())
 
                 foreach (ManagementObject disk in disks)
                 {
                     string PnpDeviceID = disk["PNPDeviceID"].ToString();
                     // The drive letter belongs to Win32_LogicalDisk, so the walk goes from the
                     // disk to its partitions and then to their volumes.
-                    ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition"); ManagementObjectCollection par = partitionSearcher.Get();
+                    using (ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition")) using (ManagementObjectCollection par = partitionSearcher.Get())
                     foreach (ManagementObject partition in par)
                     {
-                        ManagementObjectSearcher ls_s = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition"); ManagementObjectCollection vol = ls_s.Get();
+                        using (ManagementObjectSearcher ls_s = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition")) using (ManagementObjectCollection vol = ls_s.Get())
                         foreach (ManagementObject volume in vol)
                         {
                             if (PnpDeviceID.ToLower().Contains("usbstor"))
