@@ -27,11 +27,9 @@ namespace Quanevel.Common.Tool.ZensaNor
         {
             // Cleared first so that a repeated scan does not add the same devices twice.
             USBDeviceInfosXList.Clear();
-            TreeViewUsbItem tree0 = new TreeViewUsbItem { };
             var usbHCs = USB.AllHostControllers;
             if (usbHCs != null)
             {
-                List<TreeViewUsbItem> treeHubs = new List<TreeViewUsbItem>(usbHCs.Length);
                 foreach (HostControllerInfo info in usbHCs)
                 {
                     // Each controller's root hub is where the walk starts; devices behind external
@@ -65,7 +63,6 @@ namespace Quanevel.Common.Tool.ZensaNor
             var ports = USB.GetUsbNodeConnectionInformation(HubPath, NumberOfPorts);
             if (ports != null)
             {
-                List<TreeViewUsbItem> treeHubs = new List<TreeViewUsbItem>(NumberOfPorts);
                 foreach (var port in ports)
                 {
                     USBDeviceInfosX usbDeviceInfosX = new USBDeviceInfosX();
@@ -73,17 +70,17 @@ namespace Quanevel.Common.Tool.ZensaNor
                     //如果是厂商编号为4251的设备
                     if (port.DeviceDescriptor.idVendor == 4251 && port.DeviceDescriptor.Product?.Length > 5)
                     {
-                        var usbFirwareVerStr = port.DeviceDescriptor.Product.Substring(2, 3);
-                        int usbFirwareVer = 0;
-                        Int32.TryParse(usbFirwareVerStr, out usbFirwareVer);
+                        var usbFirmwareVerStr = port.DeviceDescriptor.Product.Substring(2, 3);
+                        int usbFirmwareVer = 0;
+                        Int32.TryParse(usbFirmwareVerStr, out usbFirmwareVer);
                     }
 
                     if (port.DeviceDescriptor.idVendor == 10465 && port.DeviceDescriptor.Product?.Contains("_") == true)
                     {
-                        var pathStrs = port.DeviceDescriptor.Product.Split(new char[]{ '_' });
-                        if(pathStrs.Length==3)
+                        var productParts = port.DeviceDescriptor.Product.Split(new char[]{ '_' });
+                        if(productParts.Length==3)
                         {
-                            var versionstr = pathStrs[2];
+                            var versionstr = productParts[2];
                             int version = 0;
                             Int32.TryParse(versionstr, out version);
                         }

@@ -54,11 +54,11 @@ namespace Quanevel.Common.Tool.ZensaNor
                     string PnpDeviceID = disk["PNPDeviceID"].ToString();
                     // The drive letter belongs to Win32_LogicalDisk, so the walk goes from the
                     // disk to its partitions and then to their volumes.
-                    using (ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition")) using (ManagementObjectCollection par = partitionSearcher.Get())
-                    foreach (ManagementObject partition in par)
+                    using (ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"] + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition")) using (ManagementObjectCollection partitions = partitionSearcher.Get())
+                    foreach (ManagementObject partition in partitions)
                     {
-                        using (ManagementObjectSearcher ls_s = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition")) using (ManagementObjectCollection vol = ls_s.Get())
-                        foreach (ManagementObject volume in vol)
+                        using (ManagementObjectSearcher volumeSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"] + "'} WHERE AssocClass = Win32_LogicalDiskToPartition")) using (ManagementObjectCollection volumes = volumeSearcher.Get())
+                        foreach (ManagementObject volume in volumes)
                         {
                             if (PnpDeviceID.ToLower().Contains("usbstor"))
                             {
