@@ -16,8 +16,8 @@ namespace KLiiteUninstall
     /// </summary>
     public partial class MainWindow : Window
     {
-        uint i=1;
-        uint maxI = 6;
+        uint dotCount=1;
+        uint maxDotCount = 6;
         DispatcherTimer _showTextTimer;
 
         public MainWindow()
@@ -37,24 +37,24 @@ namespace KLiiteUninstall
             th.Start();
         }
         /// <summary>
-        /// Cycles the text through 1 to 6 dots, one step every 500 ms. For example, i = 1 gives
-        /// ".", i = 6 gives "......", and then i = 7 wraps back to 1. A full cycle therefore takes
-        /// 3 seconds.
+        /// Cycles the text through 1 to 6 dots, one step every 500 ms. For example, dotCount = 1
+        /// gives ".", dotCount = 6 gives "......", and then dotCount = 7 wraps back to 1. A full
+        /// cycle therefore takes 3 seconds.
         /// </summary>
         private void _showTextTimer_Tick(Object sender, EventArgs e)
         {
             String text = ".";
-            // The reset happens before building the text, so i never shows more than maxI dots
-            // even though it briefly reaches maxI + 1.
-            if (i > maxI)
+            // The reset happens before building the text, so dotCount never shows more than
+            // maxDotCount dots even though it briefly reaches maxDotCount + 1.
+            if (dotCount > maxDotCount)
             {
-                i = 1;
+                dotCount = 1;
             }
-            for (int j = 1; j < i; j++)
+            for (int j = 1; j < dotCount; j++)
             {
                 text += ".";
             }
-            i++;
+            dotCount++;
             showText.Text = text;
         }
         public void ThreadFunction()
@@ -69,7 +69,7 @@ namespace KLiiteUninstall
             string targetPath = Path.Combine(programFiles, "KLite");
             // The KLite folder under Program Files is the only sign of an installation checked
             // here. If the folder is absent, nothing in the registry is touched.
-            if (IsKLiteExite() == true)
+            if (IsKLiteExist() == true)
             {
                 try
                 {
@@ -319,10 +319,10 @@ regsvr32 /s /u ""<PreparationAppPath>\KLite\Filters\LAV\LAVVideo.ax""";
                     // The filters are unregistered while their .ax files still exist and before
                     // the registry import removes their CLSID keys. regsvr32 /u needs both the
                     // file and its registration to run.
-                    ExcuteProcess(Path.Combine(targetPath, "UpdateKLiteRegUnInstall.bat"), "", null);
+                    ExecuteProcess(Path.Combine(targetPath, "UpdateKLiteRegUnInstall.bat"), "", null);
                     // /s imports without a prompt. The path is quoted because Program Files
                     // contains a space.
-                    ExcuteProcess("regedit.exe", @"/s """+Path.Combine(targetPath, "KLiteUnInstall.reg")+@"""", null);
+                    ExecuteProcess("regedit.exe", @"/s """+Path.Combine(targetPath, "KLiteUnInstall.reg")+@"""", null);
                     #endregion
 
                     // Only Windows 7 / Server 2008 R2 (NT 6.1) get the DirectShow
@@ -333,8 +333,8 @@ regsvr32 /s /u ""<PreparationAppPath>\KLite\Filters\LAV\LAVVideo.ax""";
                         // WMI reports "32" or "64". "32" becomes "86" so the tool name reads
                         // SetACL_x86.exe or SetACL_x64.exe. If WMI fails, the result is empty and
                         // the name becomes SetACL_x.exe.
-                        string SystemXB = Distinguish64or32System();
-                        if (SystemXB == "32") { SystemXB = "86"; }
+                        string architecture = Distinguish64or32System();
+                        if (architecture == "32") { architecture = "86"; }
                         // The Preferred keys cannot be written by administrators as they stand.
                         // Ownership is taken first, and only then can the ACE granting full
                         // control be added. SetValue below depends on both steps having run.
@@ -345,12 +345,12 @@ SetACL_x{2}.exe -on ""HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\DirectSh
 SetACL_x{3}.exe -on ""HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\Microsoft\DirectShow\Preferred"" -ot reg -actn ace -ace ""n:administrators;p:full""";
                         // All four placeholders receive the same architecture string, so one
                         // SetACL binary is used for both the native and Wow6432Node keys.
-                        string str = string.Format(ChangeACE, SystemXB, SystemXB,SystemXB, SystemXB);
+                        string changeAceScript = string.Format(ChangeACE, architecture, architecture,architecture, architecture);
                         // The batch files go next to this executable, not into the KLite folder,
                         // because the SetACL tools are resolved relative to the batch file's
                         // working directory.
-                        File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChangeACE.bat"), str, Encoding.ASCII);
-                        ExcuteProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChangeACE.bat"), "", null);
+                        File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChangeACE.bat"), changeAceScript, Encoding.ASCII);
+                        ExecuteProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChangeACE.bat"), "", null);
 
                         // Both keys are opened with SetValue rights only. This is enough for
                         // SetValue and DeleteValue, and it works only after ChangeACE.bat has
@@ -416,12 +416,12 @@ SetACL_x{3}.exe -on ""HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\DirectShow\Preferred
 
                         // Uses the same architecture string as ChangeACE, so the same SetACL
                         // binary undoes what it granted.
-                        string str2 = string.Format(RecoverACE, SystemXB, SystemXB,SystemXB, SystemXB);
-                        File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecoverACE.bat"), str2, Encoding.ASCII);
-                        ExcuteProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecoverACE.bat"), "", null);
+                        string recoverAceScript = string.Format(RecoverACE, architecture, architecture,architecture, architecture);
+                        File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecoverACE.bat"), recoverAceScript, Encoding.ASCII);
+                        ExecuteProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecoverACE.bat"), "", null);
 
                         // These are deleted only after both batch runs finish, because
-                        // ExcuteProcess waits for each process to exit.
+                        // ExecuteProcess waits for each process to exit.
                         File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChangeACE.bat"));
                         File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RecoverACE.bat"));
 
@@ -467,7 +467,7 @@ SetACL_x{3}.exe -on ""HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\DirectShow\Preferred
         /// <summary>
         /// Returns true when Program Files\KLite exists as a directory, whatever its contents.
         /// </summary>
-        public Boolean IsKLiteExite()
+        public Boolean IsKLiteExist()
         {
             string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             string targetPath = Path.Combine(programFiles, "KLite");
@@ -600,7 +600,7 @@ SetACL_x{3}.exe -on ""HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\DirectShow\Preferred
         /// <param name="exe"></param>
         /// <param name="arg"></param>
         /// <param name="output"></param>
-        private void ExcuteProcess(string exe, string arg, DataReceivedEventHandler output)
+        private void ExecuteProcess(string exe, string arg, DataReceivedEventHandler output)
         {
             using (Process pc = new Process())
             {
