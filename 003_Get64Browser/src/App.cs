@@ -86,7 +86,7 @@ namespace Get64Browser
                 }
                 return string.Empty;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return string.Empty;
             }
@@ -94,7 +94,6 @@ namespace Get64Browser
 
         private string tmpUrl = string.Empty;
 
-        bool isDoing = false;
         private void App_Startup(object sender, StartupEventArgs ee)
         {
             try
@@ -118,7 +117,7 @@ namespace Get64Browser
                 
                 downloader.DownloadFileAsync(new Uri(OnlinePath, UriKind.RelativeOrAbsolute), tmpUrl);
             }
-            catch (Exception error)
+            catch (Exception)
             {
                 App.Current.Shutdown();
                 return;
@@ -131,7 +130,6 @@ namespace Get64Browser
                 string tempDir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64Temp");
                 if (UnZip(tmpUrl, tempDir))
                 {
-                    var soffUrl = System.IO.Path.Combine(tempDir, "CefSharp.BrowserSubprocess.exe");
                     bool has64 = Getinstalledsoftware();
                     if (!has64)
                     {
@@ -162,12 +160,10 @@ namespace Get64Browser
                 System.IO.Directory.Delete(tempDir, true);
 
                 System.IO.File.Delete(tmpUrl);
-                isDoing = true; 
                 App.Current.Shutdown();
             }
-            catch (Exception error)
+            catch (Exception)
             {
-                isDoing = true;
                 App.Current.Shutdown();
              }
         }
@@ -193,7 +189,7 @@ namespace Get64Browser
                     }
                 }
             }
-            catch (Exception exp1)
+            catch (Exception)
             {
                 throw;
             }
@@ -230,7 +226,7 @@ namespace Get64Browser
 
                 }
             }
-            catch (System.Exception e)
+            catch (Exception)
             {
             }
         }
@@ -257,7 +253,7 @@ namespace Get64Browser
                             }
 
                            }
-                        catch (Exception ignore)
+                        catch (Exception)
                         {
                             continue;
                         }
@@ -367,7 +363,7 @@ namespace Get64Browser
                 GC.WaitForPendingFinalizers();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 GC.Collect();
                 GC.Collect(1);
@@ -391,8 +387,6 @@ namespace Get64Browser
         /// <param name="contentType">请求内容格式类型</param> 
         public static string HttpPost(string url, string postStr, int timeout, string contentType, bool addpoststr, string functionPoint = "")
         {
-            Stopwatch watch = new Stopwatch();
-            watch.Start();
             string resulthtml = string.Empty;
             // 设置协议及证书验证
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;

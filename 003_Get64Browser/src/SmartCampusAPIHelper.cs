@@ -35,12 +35,10 @@ namespace Get64Browser
         {
             if (IsSmartCampus)
             {
-                string stage = CallStage;
-                string appKey = AppKey;
                 string timestamp = ToJavaTimestamp();
                 string signature = GetSignature(httpMethod, timestamp);
-                request.Headers.Add("TY-Stage", stage);
-                request.Headers.Add("TY-AppKey", appKey);
+                request.Headers.Add("TY-Stage", CallStage);
+                request.Headers.Add("TY-AppKey", AppKey);
                 request.Headers.Add("TY-Timestamp", timestamp);
                 request.Headers.Add("TY-Signature", signature);
             }
