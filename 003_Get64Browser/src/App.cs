@@ -39,21 +39,21 @@ namespace Get64Browser
                 if ( (config.AppSettings.Settings["IsSmartCampus"] != null) && config.AppSettings.Settings["IsSmartCampus"].Value == "open")
                 {
                         appUrlTeacher = config.AppSettings.Settings["AppUrlTeacherSmartCampus"].Value;
-                        var tmpString = config.AppSettings.Settings["TY_Stage"].Value;
-                        if (!string.IsNullOrEmpty(tmpString))
+                        var callStage = config.AppSettings.Settings["TY_Stage"].Value;
+                        if (!string.IsNullOrEmpty(callStage))
                          {
-                            SmartCampusAPIHelper.CallStage = tmpString;
+                            SmartCampusAPIHelper.CallStage = callStage;
                          }
-                         var tmpString1 = config.AppSettings.Settings["TY_AppKey"].Value;
-                        if (!string.IsNullOrEmpty(tmpString1))
+                         var appKey = config.AppSettings.Settings["TY_AppKey"].Value;
+                        if (!string.IsNullOrEmpty(appKey))
                         {
-                            SmartCampusAPIHelper.AppKey =  tmpString1;
+                            SmartCampusAPIHelper.AppKey =  appKey;
                         }
 
-                        var tmpString2 = config.AppSettings.Settings["TY_AppSecret"].Value;
-                        if (!string.IsNullOrEmpty(tmpString2))
+                        var appSecret = config.AppSettings.Settings["TY_AppSecret"].Value;
+                        if (!string.IsNullOrEmpty(appSecret))
                         {
-                            SmartCampusAPIHelper.AppSecret =  tmpString2;
+                            SmartCampusAPIHelper.AppSecret =  appSecret;
                         }
                         SmartCampusAPIHelper.IsSmartCampus = true;
                 }
@@ -92,15 +92,15 @@ namespace Get64Browser
             }
         }
 
-        private string tmpUrl = string.Empty;
+        private string zipPath = string.Empty;
 
-        private void App_Startup(object sender, StartupEventArgs ee)
+        private void App_Startup(object sender, StartupEventArgs e)
         {
             try
             {
-                if (ee.Args.Count() > 0)
+                if (e.Args.Count() > 0)
                 {
-                    OnlinePath = ee.Args[0];
+                    OnlinePath = e.Args[0];
                 }
                 else
                 {
@@ -111,11 +111,11 @@ namespace Get64Browser
                     }
                 }
 
-                tmpUrl = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64.zip");
+                zipPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64.zip");
                 WebClient downloader = new WebClient();
                 downloader.DownloadFileCompleted += downloader_Completed;
                 
-                downloader.DownloadFileAsync(new Uri(OnlinePath, UriKind.RelativeOrAbsolute), tmpUrl);
+                downloader.DownloadFileAsync(new Uri(OnlinePath, UriKind.RelativeOrAbsolute), zipPath);
             }
             catch (Exception)
             {
@@ -128,38 +128,38 @@ namespace Get64Browser
             try
             {
                 string tempDir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64Temp");
-                if (UnZip(tmpUrl, tempDir))
+                if (UnZip(zipPath, tempDir))
                 {
-                    bool has64 = Getinstalledsoftware();
+                    bool has64 = IsVCRuntime2019x64Installed();
                     if (!has64)
                     {
                         string temp64Exe = System.IO.Path.Combine(tempDir, "vcredist_x64.exe");
                         ExecuteProcess(temp64Exe, "/quiet /norestart", true, true);
-                        bool has64Install = Getinstalledsoftware();
+                        bool has64Install = IsVCRuntime2019x64Installed();
                         if (has64Install)
                         {
-                            string unZipTargetUrl = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64");
-                            if (!System.IO.Directory.Exists(unZipTargetUrl))
+                            string targetDir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64");
+                            if (!System.IO.Directory.Exists(targetDir))
                             {
-                                System.IO.Directory.CreateDirectory(unZipTargetUrl);
+                                System.IO.Directory.CreateDirectory(targetDir);
                             }
-                            CopyDirectory(tempDir, unZipTargetUrl);
+                            CopyDirectory(tempDir, targetDir);
                         }
                     }
                     else
                     {
-                        string unZipTargetUrl = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64");
-                        if (!System.IO.Directory.Exists(unZipTargetUrl))
+                        string targetDir = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "x64");
+                        if (!System.IO.Directory.Exists(targetDir))
                         {
-                            System.IO.Directory.CreateDirectory(unZipTargetUrl);
+                            System.IO.Directory.CreateDirectory(targetDir);
                         }
-                        CopyDirectory(tempDir, unZipTargetUrl);
+                        CopyDirectory(tempDir, targetDir);
                     }
                 }
 
                 System.IO.Directory.Delete(tempDir, true);
 
-                System.IO.File.Delete(tmpUrl);
+                System.IO.File.Delete(zipPath);
                 App.Current.Shutdown();
             }
             catch (Exception)
@@ -230,9 +230,9 @@ namespace Get64Browser
             {
             }
         }
-        private bool Getinstalledsoftware()
+        private bool IsVCRuntime2019x64Installed()
         {
-            bool todo = false;
+            bool installed = false;
             string registry_key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(registry_key))
             {
@@ -242,13 +242,13 @@ namespace Get64Browser
                     {
                         try
                         {
-                            object olevel = subkey.GetValue("DisplayName");
-                            if (olevel != null)
+                            object displayName = subkey.GetValue("DisplayName");
+                            if (displayName != null)
                             {
-                                var slevel = olevel.ToString().ToLower();
-                                if (slevel.Contains("microsoft visual c++")&&slevel.Contains("2019")&&slevel.Contains("x64"))
+                                var name = displayName.ToString().ToLower();
+                                if (name.Contains("microsoft visual c++")&&name.Contains("2019")&&name.Contains("x64"))
                                 {
-                                    todo = true; 
+                                    installed = true; 
                                 }
                             }
 
@@ -261,21 +261,21 @@ namespace Get64Browser
                     }
                 }
             }
-            return todo;
+            return installed;
         }
         /// <summary>  
         /// 解压文件  
         /// </summary>  
-        /// <param name="FileToUpZip">待解压的文件</param>  
+        /// <param name="FileToUnZip">待解压的文件</param>  
         /// <param name="ZipedFolder">指定解压目标目录</param>  
-        /// <param name="isNomal">是否以标准Zip压缩解压</param>  
+        /// <param name="isNormal">是否以标准Zip压缩解压</param>  
         /// <returns></returns>  
-        public  bool UnZip(string FileToUpZip, string ZipedFolder, string Password = null, bool isNomal = false)
+        public  bool UnZip(string FileToUnZip, string ZipedFolder, string Password = null, bool isNormal = false)
         {
 
             try
             {
-                if (!File.Exists(FileToUpZip))
+                if (!File.Exists(FileToUnZip))
                 {
                     return false;
                 }
@@ -291,7 +291,7 @@ namespace Get64Browser
                 }
 
                 ZipEntry entry = null;
-                using (FileStream fs = new FileStream(FileToUpZip, FileMode.Open))
+                using (FileStream fs = new FileStream(FileToUnZip, FileMode.Open))
                 using (ZipInputStream zipStream = new ZipInputStream(fs))
                 {
                     if (!string.IsNullOrEmpty(Password))
@@ -308,7 +308,7 @@ namespace Get64Browser
                                 continue;
                             }
 
-                            if (isNomal)
+                            if (isNormal)
                             {
 
                                 filePath = filePath.TrimEnd('/').TrimEnd('\\');

@@ -7,9 +7,9 @@ namespace Get64Browser
         [STAThread]
         public static void Main(string[] args)
         {
-           var tmpApp = new App();
-           tmpApp.InitializeComponent();
-           tmpApp.Run();
+           var app = new App();
+           app.InitializeComponent();
+           app.Run();
           
         }
     }
